@@ -62,9 +62,9 @@ namespace ProviderTheTVDB
         // Only series requests query the service. Any other type returns an empty list.
         if (request.Type == MediaType.Serie)
         {
-          Tracer.TracerInstance.TraceInformation(string.Format("Start to Download File Url:{0}", string.Format(apiSearch, request.Name)));
-          var document = DownloadManager.RetrieveXmlWebRequest(string.Format(apiSearch, request.Name));
-          Tracer.TracerInstance.TraceInformation(string.Format("End to Download File Url:{0}", string.Format(apiSearch, request.Name)));
+          Tracer.TracerInstance.TraceInformation(string.Format("Start to Download File Url:{0}", string.Format(apiSearch, Uri.EscapeDataString(request.Name))));
+          var document = DownloadManager.RetrieveXmlWebRequest(string.Format(apiSearch, Uri.EscapeDataString(request.Name)));
+          Tracer.TracerInstance.TraceInformation(string.Format("End to Download File Url:{0}", string.Format(apiSearch, Uri.EscapeDataString(request.Name))));
 
           Tracer.TracerInstance.TraceInformation("Start to Deserialize");
           var serializer = new XmlSerializer(typeof(Data));
@@ -236,7 +236,7 @@ namespace ProviderTheTVDB
 
             // A season counts as present only if at least one episode carries its number, compared
             // as text. Otherwise null is returned.
-            var result1 = serieResult.Episode.Where(s => s.SeasonNumber == seasonNumber.ToString()).Any();
+            var result1 = serieResult.Episode != null && serieResult.Episode.Where(s => s.SeasonNumber == seasonNumber.ToString()).Any();
             if (result1)
             {
               result = new Season();
@@ -274,7 +274,7 @@ namespace ProviderTheTVDB
           {
             var serializerBanner = new XmlSerializer(typeof(Banners));
             var bannerResult = serializerBanner.Deserialize(bannerDocument.Root.CreateReader()) as Banners;
-            var result1 = serieResult.Episode.Where(s => s.SeasonNumber == seasonNumber.ToString() && s.EpisodeNumber == episodeNumber.ToString()).Any();
+            var result1 = serieResult.Episode != null && serieResult.Episode.Where(s => s.SeasonNumber == seasonNumber.ToString() && s.EpisodeNumber == episodeNumber.ToString()).Any();
             if (result1)
             {
               // If several episodes share the season and episode numbers, the first one wins.

@@ -126,7 +126,9 @@ namespace Tests
       provider.ShowOption();
 
       Assert.Equal("en", ConfigurationManager.Deserialize().Language);
-      Assert.Equal(new[] { "Neighbours Lane", "Neighbours at Sea" }, provider.FindPossible(Request(MediaType.Serie)).Select(r => r.Name));
+      Assert.Equal(new[] { "Neighbours Lane", "Neighbours & Sea" }, provider.FindPossible(Request(MediaType.Serie)).Select(r => r.Name));
+      // An ampersand in the name reaches the search whole, not as the start of another parameter.
+      Assert.Equal("Neighbours & Sea", provider.FindPossible(new ProviderSearchRequest() { Name = "Neighbours & Sea", Type = MediaType.Serie }).Single().Name);
     }
 
     [Fact]
