@@ -236,8 +236,8 @@ namespace ProviderTheTVDB
 
             // A season counts as present only if at least one episode carries its number, compared
             // as text. Otherwise null is returned.
-            var result1 = serieResult.Episode != null && serieResult.Episode.Where(s => s.SeasonNumber == seasonNumber.ToString()).Any();
-            if (result1)
+            var seasonFound = serieResult.Episode != null && serieResult.Episode.Where(s => s.SeasonNumber == seasonNumber.ToString()).Any();
+            if (seasonFound)
             {
               result = new Season();
               result.Number = seasonNumber;
@@ -274,8 +274,8 @@ namespace ProviderTheTVDB
           {
             var serializerBanner = new XmlSerializer(typeof(Banners));
             var bannerResult = serializerBanner.Deserialize(bannerDocument.Root.CreateReader()) as Banners;
-            var result1 = serieResult.Episode != null && serieResult.Episode.Where(s => s.SeasonNumber == seasonNumber.ToString() && s.EpisodeNumber == episodeNumber.ToString()).Any();
-            if (result1)
+            var episodeFound = serieResult.Episode != null && serieResult.Episode.Where(s => s.SeasonNumber == seasonNumber.ToString() && s.EpisodeNumber == episodeNumber.ToString()).Any();
+            if (episodeFound)
             {
               // If several episodes share the season and episode numbers, the first one wins.
               var episodeResult = serieResult.Episode.Where(s => s.SeasonNumber == seasonNumber.ToString() && s.EpisodeNumber == episodeNumber.ToString()).First();
