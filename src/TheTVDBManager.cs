@@ -55,7 +55,7 @@ namespace ProviderTheTVDB
 
     public override List<ProviderSearchResult> FindPossible(ProviderSearchRequest request)
     {
-      Tracer.TracerInstance.TraceInformation(string.Format("Start TheTvDB FindPossible (SearchName:{0}-Type{1})", request.Name, request.Type.ToString()));
+      Tracer.TracerInstance.TraceInformation(string.Format("Start TheTvDB FindPossible (SearchName:{0}-Type{1})", request.Name, request.Type));
       var result = new List<ProviderSearchResult>();
       try
       {
@@ -80,7 +80,7 @@ namespace ProviderTheTVDB
               if (serie.language == this.configurationAddIn.Language)
               {
                 var item = new ProviderSearchResult();
-                item.Id = int.Parse(serie.id.ToString());
+                item.Id = int.Parse(serie.id);
                 item.Name = serie.SeriesName;
                 item.Overview = serie.Overview;
                 item.Picture = new Uri(BannerUrl + serie.banner);
@@ -91,12 +91,12 @@ namespace ProviderTheTVDB
               }
             }
         }
-        Tracer.TracerInstance.TraceSuccessOperation(string.Format("End TheTvDb FindPossible (SearchName:{0}-Type{1}) with {2} items", request.Name, request.Type.ToString(), result.Count));
+        Tracer.TracerInstance.TraceSuccessOperation(string.Format("End TheTvDb FindPossible (SearchName:{0}-Type{1}) with {2} items", request.Name, request.Type, result.Count));
         return result;
       }
       catch (Exception ex)
       {
-        Tracer.TracerInstance.TraceError(string.Format("Exception TheTvDb FindPossible (SearchName:{0}-Type{1})", request.Name, request.Type.ToString()), ex);
+        Tracer.TracerInstance.TraceError(string.Format("Exception TheTvDb FindPossible (SearchName:{0}-Type{1})", request.Name, request.Type), ex);
         // The exception is rethrown after tracing, so the caller still sees the failure with its
         // stack intact.
         throw;
@@ -253,7 +253,7 @@ namespace ProviderTheTVDB
       }
       catch (Exception ex)
       {
-        Tracer.TracerInstance.TraceError(string.Format("Exception in TheTbDbManager FetchSeason SerieId={0} SeasonNumber={1}", serieId.ToString(), seasonNumber.ToString()), ex);
+        Tracer.TracerInstance.TraceError(string.Format("Exception in TheTbDbManager FetchSeason SerieId={0} SeasonNumber={1}", serieId, seasonNumber), ex);
         throw;
       }
     }
@@ -281,7 +281,7 @@ namespace ProviderTheTVDB
               var episodeResult = serieResult.Episode.Where(s => s.SeasonNumber == seasonNumber.ToString() && s.EpisodeNumber == episodeNumber.ToString()).First();
 
               result = new Episode();
-              result.Id = int.Parse(episodeResult.id.ToString());
+              result.Id = int.Parse(episodeResult.id);
               result.Name = episodeResult.EpisodeName;
               result.Number = string.IsNullOrEmpty(episodeResult.EpisodeNumber) ? 0 : int.Parse(episodeResult.EpisodeNumber);
               result.Overview = episodeResult.Overview;
@@ -303,7 +303,7 @@ namespace ProviderTheTVDB
       }
       catch (Exception ex)
       {
-        Tracer.TracerInstance.TraceError(string.Format("Exception in TheTbDbManager FetchEpisode SerieId={0}, SeasonNumber={1}, EpisodeNumber={2}", serieId.ToString(), seasonNumber.ToString(), episodeNumber.ToString()), ex);
+        Tracer.TracerInstance.TraceError(string.Format("Exception in TheTbDbManager FetchEpisode SerieId={0}, SeasonNumber={1}, EpisodeNumber={2}", serieId, seasonNumber, episodeNumber), ex);
         throw;
       }
     }
